@@ -94,6 +94,22 @@ public class JobTests
     }
 
     [Fact]
+    public void CrouchShrinksTheColliderAndFadesThePlayerAndTheSwords()
+    {
+        Play(1, KeyCode.X);
+        Play(3, KeyCode.LeftControl);
+        Assert.True(Player.ani.GetBool("Crouch"));
+        Assert.Equal(0.15f, Player.bc.size.y);
+        Assert.Equal(-0.08f, Player.bc.offset.y);
+        Assert.Equal(0.4f, Player.GetComponent<SpriteRenderer>().color.a);
+        Assert.All(Swords(), s => Assert.Equal(0.4f, s.GetComponent<SpriteRenderer>().color.a));
+        Play(2);
+        Assert.Equal(0.2461f, Player.bc.size.y);
+        Assert.Equal(1f, Player.GetComponent<SpriteRenderer>().color.a);
+        Assert.All(Swords(), s => Assert.Equal(1f, s.GetComponent<SpriteRenderer>().color.a));
+    }
+
+    [Fact]
     public void AttackHoldsTheFacingUntilZIsReleased()
     {
         Play(3, KeyCode.Z, KeyCode.LeftArrow);
@@ -147,6 +163,16 @@ public class JobTests
         Assert.Equal(MathF.Round(Player.transform.position.x * pixels) / pixels, at.x, 4);
         Assert.Equal(MathF.Round((Player.transform.position.y + 2f) * pixels) / pixels, at.y, 4);
         Assert.Equal(-10f, at.z);
+    }
+
+    [Fact]
+    public void AnEnemysDeathShakesTheCameraThenItFollowsAgain()
+    {
+        Game.enemies[0].TakeDamage(10f);
+        Play(1);
+        Assert.True(Game.cameraController.camAnim.GetBool("Shake"));
+        Play(10, KeyCode.RightArrow);
+        Assert.Equal(Player.transform.position.x, Game.cameraController.transform.position.x, 1);
     }
 
     [Fact]

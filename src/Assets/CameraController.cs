@@ -53,6 +53,6 @@ public class CameraController : MonoBehaviour
 
     public void shake()
     {
-        Debug.Log("Fix shake");
+        state = State.Shake;
     }
 }

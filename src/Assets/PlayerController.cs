@@ -222,6 +222,7 @@ public class PlayerController : MonoBehaviour
             Flip();
         }
 
+        crouch = state == State.Crouch;
         if (state == State.Crouch)
         {
             Color crouchTmp = GetComponent<SpriteRenderer>().color;
