@@ -159,7 +159,7 @@ public static class Game
         return child;
     }
 
-    public static string Describe()
+    private static string Describe()
     {
         string text = "player " + At(player.transform.position) + " hp " + player.hp + " grounded " + player.isGrounded + " crouch " + player.crouch
             + " faceRight " + player.faceRight + " alpha " + Number(player.GetComponent<SpriteRenderer>().color.a)

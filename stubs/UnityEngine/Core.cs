@@ -316,7 +316,6 @@ namespace UnityEngine
     public enum KeyCode
     {
         UpArrow,
-        DownArrow,
         RightArrow,
         LeftArrow,
         LeftControl,
