@@ -163,17 +163,18 @@ public static class Game
     {
         string text = "player " + At(player.transform.position) + " hp " + player.hp + " grounded " + player.isGrounded + " crouch " + player.crouch
             + " faceRight " + player.faceRight + " alpha " + Number(player.GetComponent<SpriteRenderer>().color.a)
-            + " anim [" + string.Join(" ", player.ani.parameters.Where(p => p.Value != 0f).Select(p => p.Key)) + "]";
+            + Anim(player.ani);
         foreach (Enemy enemy in enemies)
         {
             text += enemy == null ? " | enemy destroyed" : " | enemy " + At(enemy.transform.position) + " hp " + enemy.hp
-                + " bar " + Number(enemy.healthBar.slider.value) + (enemy.hpCanv.activeSelf ? " shown" : " hidden");
+                + Anim(enemy.ani) + " bar " + Number(enemy.healthBar.slider.value) + (enemy.hpCanv.activeSelf ? " shown" : " hidden");
         }
         FlyingSword[] swords = UnityEngine.Object.FindObjectsOfType<FlyingSword>();
         text += " | swords " + swords.Length + string.Concat(swords.Select(s => " " + At(s.transform.position) + " alpha " + Number(s.GetComponent<SpriteRenderer>().color.a)));
         return text + " | camera " + At(cameraController.transform.position) + " shake " + cameraController.camAnim.GetBool("Shake");
     }
 
+    private static string Anim(Animator ani) => " anim [" + string.Join(" ", ani.parameters.Where(p => p.Value != 0f).Select(p => p.Key)) + "]";
     private static string At(Vector3 v) => "(" + Number(v.x) + ", " + Number(v.y) + ")";
     private static string Number(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
 }

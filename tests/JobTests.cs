@@ -193,6 +193,10 @@ public class JobTests
         Play(151);
         Assert.NotEqual(facing, far.faceRight);
         Assert.True(far.transform.localScale.x * far.hpCanv.transform.localScale.x > 0f);
+        MoveTo(Player, far.transform.position.x + (far.faceRight ? 3f : -3f), -1.9f);
+        Play(80);
+        Assert.True(far.ani.GetBool("Attack"));
+        Assert.False(far.ani.GetBool("Chase"));
     }
 
     [Fact]
@@ -261,19 +265,30 @@ public class JobTests
     [Fact]
     public void RecalledSwordSpinsBesideThePlayerHittingUpToMaxSpinAttack()
     {
-        Enemy enemy = Game.enemies[0];
-        Player.swordSpawns = 1;
-        MoveTo(enemy, 40f, -2.25f);
-        MoveTo(Game.enemies[1], 60f, -2.25f);
-        Play(1, KeyCode.X);
-        Play(30);
-        MoveTo(enemy, 4f, -2.25f);
-        Play(1, KeyCode.C);
+        FlyingSword sword = RecallThenBringEnemyAfter(0);
         Play(40);
-        FlyingSword sword = Swords().Single();
         Assert.Equal(Player.transform.position.x + 4f, sword.transform.position.x, 2);
         Assert.True(sword.spinPS.isPlaying);
         Play(40);
-        Assert.Equal(10f - 3 * sword.spinDamage, enemy.hp);
+        Assert.Equal(10f - 3 * sword.spinDamage, Game.enemies[0].hp);
+        Game.Load();
+        Play(1);
+        sword = RecallThenBringEnemyAfter(45);
+        Play(40);
+        Assert.Equal(10f - 2 * sword.spinDamage, Game.enemies[0].hp);
+    }
+
+    // One sword is recalled while the enemies are far; after that many frames the first comes beside the player.
+    private static FlyingSword RecallThenBringEnemyAfter(int frames)
+    {
+        Player.swordSpawns = 1;
+        MoveTo(Game.enemies[0], 40f, -2.25f);
+        MoveTo(Game.enemies[1], 60f, -2.25f);
+        Play(1, KeyCode.X);
+        Play(30);
+        Play(1, KeyCode.C);
+        Play(frames);
+        MoveTo(Game.enemies[0], 4f, -2.25f);
+        return Swords().Single();
     }
 }

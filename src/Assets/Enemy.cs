@@ -121,6 +121,10 @@ public class Enemy : MonoBehaviour
             {
                 state = State.Idle;
             }
+            else if (Vector2.Distance(transform.position, player.position) < stopRange)
+            {
+                state = State.Attack;
+            }
             else
             {
                 if (faceRight)

@@ -185,9 +185,9 @@ public class FlyingSword : MonoBehaviour
                         for (int i = 0; i < enemiesToDamage.Length; i++)
                         {
                             enemiesToDamage[i].GetComponent<Enemy>().TakeDamage(spinDamage);
-                            timeBtwAttack = 0f;
                         }
                         spinAttackCnt++;
+                        timeBtwAttack = 0f;
                     }
                 }
                 timeBtwAttack += Time.deltaTime;
