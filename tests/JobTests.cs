@@ -271,16 +271,16 @@ public class JobTests
         Assert.True(sword.spinPS.isPlaying);
         Play(40);
         Assert.Equal(10f - 3 * sword.spinDamage, Game.enemies[0].hp);
-        Game.Load();
-        Play(1);
         sword = RecallThenBringEnemyAfter(45);
         Play(40);
         Assert.Equal(10f - 2 * sword.spinDamage, Game.enemies[0].hp);
     }
 
-    // One sword is recalled while the enemies are far; after that many frames the first comes beside the player.
+    // In a new scene, one sword is recalled while the enemies are far; after that many frames the first comes beside the player.
     private static FlyingSword RecallThenBringEnemyAfter(int frames)
     {
+        Game.Load();
+        Play(1);
         Player.swordSpawns = 1;
         MoveTo(Game.enemies[0], 40f, -2.25f);
         MoveTo(Game.enemies[1], 60f, -2.25f);
