@@ -245,8 +245,6 @@ public class FlyingSword : MonoBehaviour
             targetPos = player.transform.position + new Vector3(-4f, 0f, 0f);
         }
         Vector3 difference = targetPos - transform.position;
-        Vector3 direction = difference / difference.magnitude;
-        direction.Normalize();
 
         // Compute z axis difference and offset the rotation
         float rotationZ = Mathf.Atan2(difference.y, difference.x) * Mathf.Rad2Deg;
@@ -311,7 +309,7 @@ public class FlyingSword : MonoBehaviour
     private void ShootSword(Vector3 targetPos)
     {
         Vector3 difference = targetPos - transform.position; //enemy's pos - sword pos
-        Vector2 direction = (Vector2)difference / difference.magnitude;
+        Vector2 direction = difference / difference.magnitude;
         direction.Normalize();
 
         //compute z axis difference and offset the rotation
@@ -391,7 +389,6 @@ public class FlyingSword : MonoBehaviour
     private void UpdateRoute()
     {
         float currentZ = transform.rotation.z; //quaternion z component, not eulerAngles
-        Vector3 currentPos = transform.position;
         route.position = transform.position;  //use current sword's pos as origin for the empty object's pos so I can calc the dif all at once
         //the z axis makes the control vertices inverted, so I make sure if sword is on the right, the control vertice is on the left, and the same on the up/down case
         if (clockwise)

@@ -28,7 +28,7 @@ public class HPBar : MonoBehaviour
     {
         if (vec.x > 0)
         {
-            transform.localScale = new Vector3(initLocal.x, initLocal.y, initLocal.z);
+            transform.localScale = initLocal;
         }
         else
         {
