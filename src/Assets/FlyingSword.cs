@@ -40,7 +40,7 @@ public class FlyingSword : MonoBehaviour
 
     //shoot attack
     public float shootAttackRange;
-    private bool shootAttackDelay;
+    private bool shootAttackActive;
 
     //spin attack
     public float spinAttackRange;
@@ -124,7 +124,7 @@ public class FlyingSword : MonoBehaviour
             if (state == State.Shoot)
             {
                 enemyPos = enemy.transform.position;
-                shootAttackDelay = true;
+                shootAttackActive = true;
                 ShootSword(enemyPos);
             }
 
@@ -132,7 +132,7 @@ public class FlyingSword : MonoBehaviour
             if (state == State.Stop)
             {
                 CheckStopSword(enemyPos);
-                if (shootAttackDelay)
+                if (shootAttackActive)
                 {
                     Collider2D[] enemiesToDamage = Physics2D.OverlapCircleAll(transform.position, shootAttackRange, enemyLayer);
                     for(int i = 0; i < enemiesToDamage.Length;i++)
@@ -336,7 +336,7 @@ public class FlyingSword : MonoBehaviour
         {
             enemiesHit.Clear();
             rb.velocity = new Vector3(0, 0, 0);
-            shootAttackDelay = false;
+            shootAttackActive = false;
             state = State.Turn;
         }
     }
