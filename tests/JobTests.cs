@@ -6,7 +6,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of shared/JOBS.md, through example's scene "Main", then the rules those jobs rest on.
+// One test for each job of the scripts, through example's scene "Main", then the rules those jobs rest on.
 public class JobTests
 {
     public JobTests()
@@ -34,7 +34,7 @@ public class JobTests
     public void RunMovesAtSpeedAndTurnsThePlayer()
     {
         Play(11, KeyCode.RightArrow);
-        Assert.Equal(Player.speed * 0.02f * 10, Player.transform.position.x, 3);
+        Assert.Equal(Player.speed * Time.deltaTime * 10, Player.transform.position.x, 3);
         Assert.Equal(1f, Player.ani.GetFloat("Speed"));
         Play(2, KeyCode.LeftArrow);
         Assert.False(Player.faceRight);
@@ -159,9 +159,9 @@ public class JobTests
     {
         Play(17, KeyCode.RightArrow);
         Vector3 at = Game.cameraController.transform.position;
-        float pixels = Screen.height / 10f;
+        float pixels = Screen.height / (Game.cameraController.cam.orthographicSize * 2);
         Assert.Equal(MathF.Round(Player.transform.position.x * pixels) / pixels, at.x, 4);
-        Assert.Equal(MathF.Round((Player.transform.position.y + 2f) * pixels) / pixels, at.y, 4);
+        Assert.Equal(MathF.Round((Player.transform.position.y + Game.cameraController.offsetY) * pixels) / pixels, at.y, 4);
         Assert.Equal(-10f, at.z);
     }
 
@@ -270,7 +270,7 @@ public class JobTests
         Assert.Equal(Player.transform.position.x + 4f, sword.transform.position.x, 2);
         Assert.True(sword.spinPS.isPlaying);
         Play(40);
-        Assert.Equal(10f - 3 * sword.spinDamage, Game.enemies[0].hp);
+        Assert.Equal(10f - sword.maxSpinAttack * sword.spinDamage, Game.enemies[0].hp);
         sword = RecallThenBringEnemyAfter(45);
         Play(40);
         Assert.Equal(10f - 2 * sword.spinDamage, Game.enemies[0].hp);
